@@ -210,8 +210,8 @@ namespace Panacea
                     wc.Dispose();
                 };
                 wc.DownloadProgressChanged += (oo, ee) => f.pb.Value = ee.ProgressPercentage;
-                if (!Directory.Exists(Path.GetDirectoryName(IBTCache.GetFileName(url).Replace("/", "\\"))))
-                    Directory.CreateDirectory(Path.GetDirectoryName(IBTCache.GetFileName(url).Replace("/", "\\")));
+                if (!Directory.Exists(System.IO.Path.GetDirectoryName(IBTCache.GetFileName(url).Replace("/", "\\"))))
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(IBTCache.GetFileName(url).Replace("/", "\\")));
                 try
                 {
                     var address = new Uri(url);

@@ -109,7 +109,7 @@ namespace Panacea.Pages
                 }
                 // Dictionary.Add throws on a duplicate key, so a startup argument named like an
                 // earlier row jumps to the catch and skips the log-type and reader setup below.
-                foreach (var key in Utils.StartupArgs.Keys)
+                foreach (string key in Utils.StartupArgs.Keys)
                 {
                     data.Add(key, Utils.StartupArgs[key]);
                 }

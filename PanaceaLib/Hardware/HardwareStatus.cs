@@ -1,0 +1,8 @@
+namespace PanaceaLib.Hardware
+{
+    public enum HardwareStatus
+    {
+        Good,
+        Bad
+    }
+}

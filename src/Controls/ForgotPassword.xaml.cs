@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using PanaceaLib;
+using PanaceaLib.Controls;
+using PanaceaLib.Services;
+
+namespace Panacea.Controls
+{
+    public class ForgotPassword : PanaceaPage
+    {
+        public event EventHandler LoggedIn;
+        public event EventHandler LoginRequested;
+
+        public void FocusFirstElement()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using PanaceaLib;
+using PanaceaLib.Controls;
+using PanaceaLib.Services;
+
+namespace Panacea.Controls.Services
+{
+    public class PackageViewer : UserControl
+    {
+        public List<Package> Packages { get; set; }
+        public event EventHandler Click;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using PanaceaLib;
+using PanaceaLib.Controls;
+using PanaceaLib.Services;
+
+namespace Panacea.Pages
+{
+    public class ForgotPasswordPage : PanaceaPage
+    {
+        public event EventHandler LoggedIn;
+        public event EventHandler LoginRequested;
+    }
+}

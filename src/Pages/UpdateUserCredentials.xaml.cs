@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using PanaceaLib;
+using PanaceaLib.Controls;
+using PanaceaLib.Services;
+
+namespace Panacea.Pages
+{
+    public class UpdateUserCredentials : PanaceaPage
+    {
+        public UpdateUserCredentials()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,35 @@
+// Replacement for the Redmine ticket client library, which isn't served: the web client the
+// manager sends its requests with.
+using System;
+using System.Net;
+
+namespace Redmine.Net.Api
+{
+    public class RedmineWebClient : WebClient
+    {
+        public RedmineWebClient()
+        {
+            VerifyServerCert = true;
+            Timeout = TimeSpan.FromSeconds(100);
+        }
+
+        /// <summary>
+        /// When false, any HTTPS certificate of the ticket server is accepted (for this client only).
+        /// </summary>
+        public bool VerifyServerCert { get; set; }
+
+        public TimeSpan Timeout { get; set; }
+
+        protected override WebRequest GetWebRequest(Uri address)
+        {
+            var request = base.GetWebRequest(address);
+            request.Timeout = (int)Timeout.TotalMilliseconds;
+            var http = request as HttpWebRequest;
+            if (http != null && !VerifyServerCert)
+            {
+                http.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            }
+            return request;
+        }
+    }
+}
