@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Linq;
 using System.Net.NetworkInformation;
 
 namespace PanaceaLib
@@ -31,23 +30,36 @@ namespace PanaceaLib
         public static string Path()
         {
             var path = AppDomain.CurrentDomain.BaseDirectory;
-            return path.EndsWith("\\") || path.EndsWith("/") ? path : path + "\\";
+            return path.EndsWith("\\") || path.EndsWith("/") ? path : path + System.IO.Path.DirectorySeparatorChar;
         }
 
+        // Loops, not lambdas: the compiler-made lambda cache of this class also holds the WPF handlers of
+        // Utils.Keyboard.cs, which can't load where WPF is missing (the tests under Mono).
         public static string GetMacAddress(bool withSeparators = false)
         {
-            var mac = GetAllMacAddresses().FirstOrDefault() ?? "000000000000";
-            return withSeparators ? string.Join(":", Enumerable.Range(0, mac.Length / 2).Select(i => mac.Substring(i * 2, 2))) : mac;
+            var macs = GetAllMacAddresses();
+            var mac = macs.Count > 0 ? macs[0] : "000000000000";
+            if (!withSeparators)
+                return mac;
+            var parts = new List<string>();
+            for (var i = 0; i + 1 < mac.Length; i += 2)
+                parts.Add(mac.Substring(i, 2));
+            return string.Join(":", parts);
         }
 
         public static List<string> GetAllMacAddresses()
         {
-            return NetworkInterface.GetAllNetworkInterfaces()
-                .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                .OrderByDescending(n => n.OperationalStatus == OperationalStatus.Up)
-                .Select(n => n.GetPhysicalAddress().ToString())
-                .Where(m => m.Length > 0 && m.Trim('0').Length > 0)
-                .ToList();
+            var up = new List<string>();
+            var down = new List<string>();
+            foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                var mac = nic.GetPhysicalAddress().ToString();
+                if (nic.NetworkInterfaceType == NetworkInterfaceType.Loopback || mac.Trim('0').Length == 0)
+                    continue;
+                (nic.OperationalStatus == OperationalStatus.Up ? up : down).Add(mac);
+            }
+            up.AddRange(down);
+            return up;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace WebSocketCommunication
@@ -9,6 +10,7 @@ namespace WebSocketCommunication
     /// Handlers registered per key (a websocket verb, a bound-terminal channel). A payload is handed
     /// as the JToken itself when the handler takes object (or dynamic) or a JToken type, otherwise
     /// it is turned into the handler's type with ToObject, which honours [DataMember(Name)].
+    /// A handler runs on the synchronization context it was added on (the UI thread of a page), if any.
     /// </summary>
     public class MessageHandlers
     {
@@ -22,8 +24,8 @@ namespace WebSocketCommunication
 
         public void Add<T>(string key, Action<T> action)
         {
-            if (key == null) throw new ArgumentNullException("key");
-            if (action == null) throw new ArgumentNullException("action");
+            var context = SynchronizationContext.Current;
+            Action<JToken> invoke = token => Run(() => action(Convert<T>(token)));
             lock (_lock)
             {
                 List<Registration> list;
@@ -32,13 +34,12 @@ namespace WebSocketCommunication
                     list = new List<Registration>();
                     _handlers[key] = list;
                 }
-                list.Add(new Registration(action, token => action(Convert<T>(token))));
+                list.Add(new Registration(action, context == null ? invoke : token => context.Post(_ => invoke(token), null)));
             }
         }
 
         public void Remove<T>(string key, Action<T> action)
         {
-            if (key == null || action == null) return;
             lock (_lock)
             {
                 List<Registration> list;
@@ -56,27 +57,19 @@ namespace WebSocketCommunication
         }
 
         /// <summary>
-        /// Calls every handler of the key with the payload, on the calling thread.
+        /// Calls every handler of the key with the payload.
         /// </summary>
         public void Dispatch(string key, JToken payload)
         {
-            if (key == null) return;
             List<Registration> list;
             lock (_lock)
             {
-                if (!_handlers.TryGetValue(key, out list)) return;
+                if (key == null || !_handlers.TryGetValue(key, out list)) return;
                 list = list.ToList();
             }
             foreach (var registration in list)
             {
-                try
-                {
-                    registration.Invoke(payload ?? JValue.CreateNull());
-                }
-                catch (Exception e)
-                {
-                    OnHandlerFailed(e);
-                }
+                registration.Invoke(payload ?? JValue.CreateNull());
             }
         }
 
@@ -97,16 +90,23 @@ namespace WebSocketCommunication
             return token.ToObject<T>();
         }
 
-        protected virtual void OnHandlerFailed(Exception e)
+        private void Run(Action action)
         {
-            var handler = HandlerFailed;
-            if (handler != null)
+            try
             {
-                handler(this, e);
+                action();
             }
-            else
+            catch (Exception e)
             {
-                System.Diagnostics.Trace.WriteLine("Message handler failed: " + e);
+                var handler = HandlerFailed;
+                if (handler != null)
+                {
+                    handler(this, e);
+                }
+                else
+                {
+                    System.Diagnostics.Trace.WriteLine("Message handler failed: " + e);
+                }
             }
         }
 

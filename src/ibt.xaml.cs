@@ -976,7 +976,7 @@ namespace Panacea
         public void Help()
         {
             _currentGuideIndex = 0;
-            var t = Host.CurrentPage.GetType();
+            var t = Host.CurrentPage?.GetType();
 
             _helpControls = new List<UserControl>();
 

@@ -27,9 +27,9 @@ namespace Panacea.Tests
         }
 
         [Fact]
-        public void CoreCommandsAndMediaPlayerMessagesCrossTheLink()
+        public async Task CoreCommandsAndMediaPlayerMessagesCrossTheLink()
         {
-            ConnectBoth();
+            await ConnectBoth();
             var core = new TaskCompletionSource<string>();
             _master.On<dynamic>("core", obj => core.TrySetResult((string)obj.Action.ToString()));
             var message = new TaskCompletionSource<MediaPlayerMessage>();
@@ -40,25 +40,25 @@ namespace Panacea.Tests
             Assert.True(_slave.Send("core", new { Action = "turnscreenon" }));
             Assert.True(_master.Send("mediaplayer", new MediaPlayerMessage { Action = "position", Position = 0.25f, Duration = 120 }));
 
-            Assert.Equal("turnscreenon", Result(core));
-            var received = Result(message);
+            Assert.Equal("turnscreenon", await Result(core));
+            var received = await Result(message);
             Assert.Equal("position", received.Action);
             Assert.Equal(0.25f, received.Position);
             Assert.Equal(120f, received.Duration);
             // The wire uses the [DataMember] names.
-            Assert.Equal("position", (string)Result(wire)["action"]);
+            Assert.Equal("position", (string)(await Result(wire))["action"]);
         }
 
         [Fact]
-        public void DroppingOneEndRaisesDisconnected()
+        public async Task DroppingOneEndRaisesDisconnected()
         {
-            ConnectBoth();
+            await ConnectBoth();
             var disconnected = new TaskCompletionSource<bool>();
             _master.Disconnected += (sender, e) => disconnected.TrySetResult(true);
 
             _slave.Dispose();
 
-            Assert.True(disconnected.Task.Wait(Timeout));
+            Assert.True(await Result(disconnected));
             Assert.False(_master.IsConnected);
         }
 
@@ -68,7 +68,7 @@ namespace Panacea.Tests
             _slave.Dispose();
         }
 
-        private void ConnectBoth()
+        private async Task ConnectBoth()
         {
             var slaveConnected = new TaskCompletionSource<bool>();
             var masterConnected = new TaskCompletionSource<bool>();
@@ -76,13 +76,14 @@ namespace Panacea.Tests
             _master.Connected += (sender, e) => masterConnected.TrySetResult(true);
             _slave.Start();
             _master.Start();
-            Assert.True(Task.WaitAll(new Task[] { slaveConnected.Task, masterConnected.Task }, Timeout));
+            Assert.True(await Result(slaveConnected));
+            Assert.True(await Result(masterConnected));
         }
 
-        private static T Result<T>(TaskCompletionSource<T> source)
+        private static async Task<T> Result<T>(TaskCompletionSource<T> source)
         {
-            Assert.True(source.Task.Wait(Timeout), "nothing arrived");
-            return source.Task.Result;
+            Assert.Same(source.Task, await Task.WhenAny(source.Task, Task.Delay(Timeout)));
+            return await source.Task;
         }
 
         private static int FreePort()

@@ -24,7 +24,7 @@ namespace Panacea.Tests
         {
         }
 
-        public StandInServer(bool paid)
+        internal StandInServer(bool paid)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -15,7 +15,7 @@ namespace PanaceaLib.MasterSlave
     /// <summary>
     /// The TCP link to the paired terminal, one JSON object a line: <c>{"channel": "...", "object": ...}</c>.
     /// The Slave listens on the port; the Master connects to host:port and reconnects when the link
-    /// drops. Handlers and the events run on the link's own threads.
+    /// drops. Handlers run on the context they were added on (see MessageHandlers); the events on the link's threads.
     /// </summary>
     public class BoundTerminal : IDisposable
     {

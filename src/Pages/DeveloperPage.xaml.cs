@@ -269,7 +269,7 @@ namespace Panacea.Pages
                         //Redmine API
                         var webClient =
                             new RedmineWebClient();
-                        var mgr = new RedmineManager("https://redmine.example", apiKey,
+                        var mgr = new RedmineManager(Utils.StartupArgs["ticketserver"] ?? "https://redmine.example", apiKey,
                                                      MimeFormat.xml, true);
                         var uploads = new List<Upload>();
                         // FileShare.ReadWrite lets the file be read while the logger still holds

@@ -1,16 +1,34 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 using PanaceaLib;
-using PanaceaLib.Controls;
-using PanaceaLib.Services;
 
 namespace Panacea.Pages
 {
-    public class ForgotPasswordPage : PanaceaPage
+    [Animatable]
+    public partial class ForgotPasswordPage
     {
+        public ForgotPasswordPage()
+        {
+            InitializeComponent();
+        }
+
         public event EventHandler LoggedIn;
         public event EventHandler LoginRequested;
+
+        private void ForgotPassword_LoggedIn(object sender, EventArgs e)
+        {
+            LoggedIn?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ForgotPassword_LoginRequested(object sender, EventArgs e)
+        {
+            LoginRequested?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ForgotPasswordPage_OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue)
+                forgotPassword.FocusFirstElement();
+        }
     }
 }

@@ -1,18 +1,42 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
 using PanaceaLib;
 using PanaceaLib.Controls;
-using PanaceaLib.Services;
 
 namespace Panacea.Pages
 {
-    public class LockBlankPage : PanaceaPage
+    /// <summary>
+    ///     The black page of the turned-off screen, with a clock if asked; a touch brings the previous page back.
+    /// </summary>
+    public partial class LockBlankPage : PanaceaPage
     {
+        private readonly DispatcherTimer _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+
         public LockBlankPage(bool showClock)
         {
-            throw new NotImplementedException();
+            InitializeComponent();
+            clock.Visibility = showClock ? Visibility.Visible : Visibility.Collapsed;
+            _timer.Tick += (sender, args) => clock.Text = DateTime.Now.ToShortTimeString();
+        }
+
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            Host.ThemeManager.EnableFullscreen();
+            clock.Text = DateTime.Now.ToShortTimeString();
+            _timer.Start();
+        }
+
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            _timer.Stop();
+            Host.ThemeManager.DisableFullscreen();
+        }
+
+        private void Page_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Host.GoBack();
         }
     }
 }

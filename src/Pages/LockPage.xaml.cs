@@ -1,15 +1,25 @@
-using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 using PanaceaLib;
 using PanaceaLib.Controls;
-using PanaceaLib.Services;
+using PanaceaLib.Controls.Popups;
 
 namespace Panacea.Pages
 {
-    public class LockPage : PanaceaPage
+    /// <summary>
+    ///     The lock screen for a guest, shown as a fullscreen popup: a touch unlocks.
+    /// </summary>
+    public partial class LockPage : PanaceaPage
     {
-        public PanaceaLib.Controls.Popups.IPopup Popup { get; set; }
+        public LockPage()
+        {
+            InitializeComponent();
+        }
+
+        public IPopup Popup { get; set; }
+
+        private void Unlock_Click(object sender, RoutedEventArgs e)
+        {
+            Host.ThemeManager.HidePopup(Popup);
+        }
     }
 }

@@ -124,30 +124,36 @@ namespace Redmine.Net.Api
                 Id = id,
                 Subject = (string)element.Element("subject") ?? sent.Subject,
                 Description = (string)element.Element("description") ?? sent.Description,
-                Project = ReadName(element.Element("project")) ?? sent.Project,
-                Status = ReadName(element.Element("status")) ?? sent.Status,
-                Tracker = ReadName(element.Element("tracker")) ?? sent.Tracker,
-                Priority = ReadName(element.Element("priority")) ?? sent.Priority,
-                AssignedTo = ReadName(element.Element("assigned_to")) ?? sent.AssignedTo,
+                Project = ReadName(element.Element("project"), sent.Project),
+                Status = ReadName(element.Element("status"), sent.Status),
+                Tracker = ReadName(element.Element("tracker"), sent.Tracker),
+                Priority = ReadName(element.Element("priority"), sent.Priority),
+                AssignedTo = ReadName(element.Element("assigned_to"), sent.AssignedTo),
                 Uploads = sent.Uploads
             };
         }
 
         /// <summary>
-        /// Redmine writes references as &lt;project id="1" name="..."/&gt;.
+        /// Redmine writes references as &lt;project id="1" name="..."/&gt;; without one (or without
+        /// its name, for the same id) the sent reference stands.
         /// </summary>
-        private static IdentifiableName ReadName(XElement element)
+        private static IdentifiableName ReadName(XElement element, IdentifiableName sent)
         {
-            if (element == null) return null;
+            if (element == null) return sent;
             int id;
             if (!int.TryParse((string)element.Attribute("id"), NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
             {
-                return null;
+                return sent;
+            }
+            var name = (string)element.Attribute("name");
+            if (name == null && sent != null && sent.Id == id)
+            {
+                name = sent.Name;
             }
             return new IdentifiableName
             {
                 Id = id,
-                Name = (string)element.Attribute("name")
+                Name = name
             };
         }
 

@@ -1,15 +1,10 @@
-using System;
-using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
-using PanaceaLib;
-using PanaceaLib.Controls;
-using PanaceaLib.Services;
-
 namespace Panacea.Pages.Popups
 {
-    public class PasswordPopup : PanaceaPage
+    public partial class PasswordPopup
     {
-        public TextBox passwordBox = new TextBox();
+        public PasswordPopup()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -1,15 +1,27 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 using PanaceaLib;
-using PanaceaLib.Controls;
-using PanaceaLib.Services;
 
 namespace Panacea.Pages.Popups
 {
-    public class UserConfirmationPopup : PanaceaPage
+    public partial class UserConfirmationPopup
     {
+        public UserConfirmationPopup()
+        {
+            InitializeComponent();
+            name.Text = Host.User.FirstName + " " + Host.User.LastName + "?";
+        }
+
         public event EventHandler<bool> Confirm;
+
+        private void Yes_Click(object sender, RoutedEventArgs e)
+        {
+            Confirm?.Invoke(this, true);
+        }
+
+        private void No_Click(object sender, RoutedEventArgs e)
+        {
+            Confirm?.Invoke(this, false);
+        }
     }
 }
