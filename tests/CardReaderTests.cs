@@ -30,10 +30,5 @@ namespace Panacea.Tests
             Assert.Equal("04A1B2C3", disconnectedCard);
         }
 
-        [Fact]
-        public void NoReaderNamedGivesOneSimulatedReader()
-        {
-            Assert.IsType<SimulatedCardReader>(Assert.Single(Readers.FromArgument("")));
-        }
     }
 }

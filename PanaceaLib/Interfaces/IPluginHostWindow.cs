@@ -24,6 +24,12 @@ namespace PanaceaLib.Interfaces
         void NavigateToUserAccountPage();
         void NotifyUnsupportedFeature();
 
+        void RequestService(string text, Action success, Action denied);
+        void DownloadData(string url, Action<byte[]> downloadedCallback, Action failedCallback);
+        void DownloadFile(string url, Action<string> downloadedCallback, Action failedCallback);
+        void StartTutorial();
+        void RequestMagicPin();
+
         void Help();
         event EventHandler<bool> HelpStatusChanged;
         void Lock();
