@@ -73,6 +73,14 @@ namespace WebSocketCommunication
             }
         }
 
+        /// <summary>
+        /// The payload of an outgoing message: null as a JSON null, a JToken as it is, anything else serialized.
+        /// </summary>
+        public static JToken ToToken(object obj)
+        {
+            return obj == null ? JValue.CreateNull() : obj as JToken ?? JToken.FromObject(obj);
+        }
+
         public static T Convert<T>(JToken token)
         {
             if (token == null)

@@ -13,7 +13,8 @@ namespace WebSocketCommunication
     /// <summary>
     /// Websocket client to the hospital server. Messages are text frames of
     /// <c>{"verb": "...", "object": ...}</c>. Once started it keeps reconnecting whenever the link
-    /// drops, until disposed. Handlers and the Message event run on the receiving thread.
+    /// drops, until disposed. The Message event runs on the receiving thread; a verb's handlers run on the
+    /// context they were added on (see MessageHandlers).
     /// </summary>
     public class WebSocketCommunicator : IDisposable
     {
@@ -145,7 +146,7 @@ namespace WebSocketCommunication
             var message = new WebSocketMessage
             {
                 Verb = verb,
-                Object = obj == null ? JValue.CreateNull() : obj as JToken ?? JToken.FromObject(obj)
+                Object = MessageHandlers.ToToken(obj)
             };
             var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message, Formatting.None));
             var socket = _socket;

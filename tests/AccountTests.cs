@@ -22,9 +22,7 @@ namespace Panacea.Tests
 
         internal static async Task SignIn(string email, string password)
         {
-            string error = null;
-            await Host.LoginUserWithCredentials(email, password, null, e => error = e);
-            Assert.Null(error);
+            Assert.Null(await HostTests.Login(email, password));
         }
 
         private static async Task<RegisterResponse> Register(string email)

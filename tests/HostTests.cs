@@ -24,12 +24,7 @@ namespace Panacea.Tests
             Host.SetUser(null).Wait();
         }
 
-        private static KeyValuePair<string, string> Field(string key, string value)
-        {
-            return new KeyValuePair<string, string>(key, value);
-        }
-
-        private static async Task<string> Login(string email, string password)
+        internal static async Task<string> Login(string email, string password)
         {
             string error = null;
             await Host.LoginUserWithCredentials(email, password, () => { }, e => error = e);
@@ -40,7 +35,7 @@ namespace Panacea.Tests
         public async Task AnonymousStartRegistersAnAnonymousUser()
         {
             var result = await Host.HospitalServer.GetObject<RegisterResponse>("register_user/",
-                new List<KeyValuePair<string, string>> { Field("is_anonymous", "1") });
+                AccountTests.Fields("is_anonymous", "1"));
             await Host.SetUser(new User { ID = result.Result.Id, IsAnonymous = true });
 
             Assert.True(result.Success);
@@ -72,18 +67,14 @@ namespace Panacea.Tests
         [Fact]
         public async Task ChangePasswordAnswersTheNewPassword()
         {
-            var registered = await Host.HospitalServer.GetObject<RegisterResponse>("register_user/", new List<KeyValuePair<string, string>>
-            {
-                Field("first_name", "Anna"), Field("last_name", "Test"), Field("date_of_birth", "1991-02-03"),
-                Field("e_mail", "anna.change@example.org"), Field("telephone", "1"),
-                Field("security_question", "What is the name of your first pet?"), Field("security_answer", "Max")
-            });
+            var registered = await Host.HospitalServer.GetObject<RegisterResponse>("register_user/", AccountTests.Fields(
+                "first_name", "Anna", "last_name", "Test", "date_of_birth", "1991-02-03",
+                "e_mail", "anna.change@example.org", "telephone", "1",
+                "security_question", "What is the name of your first pet?", "security_answer", "Max"));
             Assert.Null(await Login("anna.change@example.org", registered.Result.Password));
 
-            dynamic hash = await Host.HospitalServer.GetObject("change_password/", new List<KeyValuePair<string, string>>
-            {
-                Field("e_mail", Host.User.Email), Field("date_of_birth", Host.User.DateOfBirth.ToString("yyyy-MM-dd"))
-            }, true, cacheResult: true);
+            dynamic hash = await Host.HospitalServer.GetObject("change_password/", AccountTests.Fields(
+                "e_mail", Host.User.Email, "date_of_birth", Host.User.DateOfBirth.ToString("yyyy-MM-dd")), true, cacheResult: true);
             string password = hash.password.Value;
 
             await Host.LogoutUser();

@@ -68,35 +68,16 @@ namespace PanaceaLib.MasterSlave
 
         public event EventHandler Disconnected;
 
-        protected virtual void OnConnected()
+        private void Raise(EventHandler handler, string name)
         {
-            var handler = Connected;
-            if (handler != null)
+            if (handler == null) return;
+            try
             {
-                try
-                {
-                    handler(this, EventArgs.Empty);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("BoundTerminal: Connected handler failed: " + e);
-                }
+                handler(this, EventArgs.Empty);
             }
-        }
-
-        protected virtual void OnDisconnected()
-        {
-            var handler = Disconnected;
-            if (handler != null)
+            catch (Exception e)
             {
-                try
-                {
-                    handler(this, EventArgs.Empty);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("BoundTerminal: Disconnected handler failed: " + e);
-                }
+                Trace.WriteLine("BoundTerminal: " + name + " handler failed: " + e);
             }
         }
 
@@ -138,7 +119,7 @@ namespace PanaceaLib.MasterSlave
             var message = new JObject
             {
                 ["channel"] = channel,
-                ["object"] = obj == null ? JValue.CreateNull() : obj as JToken ?? JToken.FromObject(obj)
+                ["object"] = MessageHandlers.ToToken(obj)
             };
             var line = message.ToString(Formatting.None);
             lock (_lock)
@@ -271,7 +252,7 @@ namespace PanaceaLib.MasterSlave
                 _client = client;
                 _writer = new StreamWriter(stream, utf8) { NewLine = "\n" };
             }
-            OnConnected();
+            Raise(Connected, "Connected");
             try
             {
                 using (var reader = new StreamReader(stream, utf8))
@@ -306,7 +287,7 @@ namespace PanaceaLib.MasterSlave
                 CloseClient(client);
                 if (wasCurrent)
                 {
-                    OnDisconnected();
+                    Raise(Disconnected, "Disconnected");
                 }
             }
         }
