@@ -51,7 +51,7 @@ namespace Panacea.Tests
             var response = await Host.HospitalServer.GetObject<GetServicesAndPackagesResponse>("billing/get_services_and_packages/");
             var packages = response.Result.Packages.Billing.BillingPackages;
             Assert.Equal(new[] { "10", "11" }, packages.DistinctBy(p => p.Id).Select(p => p.Id));
-            Assert.Equal(new[] { "1", "2", "3" },
+            Assert.Equal(new[] { "1", "2", "3", "4" },
                 packages.Where(p => p.StandAlone).SelectMany(p => p.Services).Select(s => s.Service).DistinctBy(s => s.Id).Select(s => s.Id));
         }
 
@@ -73,9 +73,11 @@ namespace Panacea.Tests
                 using (new StandInServer(true))
                 {
                     await SignIn("john@example.org", "135790");
-                    var page = await Buy("buy_package", $"user={Host.User.ID}&packageID=10&amountWithTaxes=9.00&transactionType=purchase&method=cash");
+                    var page = await Buy("buy_package", $"user={Host.User.ID}&packageID=10&amountWithTaxes=0.01&transactionType=purchase&method=cash");
                     Assert.Contains("Payment completed", page);
-                    Assert.Equal(new[] { "1", "2", "3" }, (await UserServices()).Select(s => s.Id).OrderBy(id => id));
+                    Assert.Equal(new[] { "1", "2", "3", "4" }, (await UserServices()).Select(s => s.Id).OrderBy(id => id));
+                    var history = (await Host.HospitalServer.GetObject<List<LedgerModel>>("billing/get_payment_history/")).Result;
+                    Assert.Equal(9.0, history.Single().Amount);
                 }
             }
             finally
@@ -120,6 +122,9 @@ namespace Panacea.Tests
         {
             await SignIn("maria@example.org", "482913");
             var fields = (await Host.HospitalServer.GetObject<GetFieldsResult>("billing/get_refund_fields/")).Result;
+            var refused = await Host.HospitalServer.GetObject<object>("billing/refund_ledger/2/", Fields("administrator", "admin",
+                "refundAmount", "0.50", "method", fields.RefundMethods.Keys.First(), "refundReason", ""));
+            Assert.Equal("Unknown refund reason", refused.Error);
             var response = await Host.HospitalServer.GetObject<object>("billing/refund_ledger/2/", Fields("administrator", "admin",
                 "refundAmount", "0.50", "method", fields.RefundMethods.Keys.First(), "notes", "test", "refundReason", "other",
                 "refundUserItemsRemoved", "false"));

@@ -52,6 +52,7 @@ namespace Panacea.Tests
             Assert.Null(await Login("maria@example.org", "482913"));
             Host.UserLoggedIn -= loggedIn;
             Assert.Equal("1001", signedIn.ID);
+            Assert.Contains(signedIn.ActiveServices, s => s.Plugin == "Television");
 
             await Host.LogoutUser();
             var called = false;

@@ -336,7 +336,6 @@ IResult Buy(UserRec user, bool package, Func<string, string> field, List<string>
         return Page(400, "Payment failed", "Invalid duration.");
     }
     var price = package ? bundle.TotalPrice * (bundle.IsPricePerDay ? days.Value : 1) : bought.Sum(s => s.TotalPrice * (s.IsPricePerDay ? days.Value : 1));
-    var amount = ParseNumber(field("amountWithTaxes")) ?? price;
     if (!paid)
     {
         return Page(200, "Payment cancelled", "The payment was not completed. Nothing was charged and no service was added.");
@@ -349,7 +348,7 @@ IResult Buy(UserRec user, bool package, Func<string, string> field, List<string>
         ServiceIds = bought.Select(s => s.Id).ToList(),
         Timestamp = DateTime.Now,
         TransactionType = "purchase",
-        Amount = Math.Round(amount, 2)
+        Amount = Math.Round(price, 2)
     };
     db.Ledger.Add(ledger);
     var expires = DateTime.Now.AddDays(days.Value);
@@ -566,6 +565,7 @@ Dictionary<string, object> UserJson(UserRec u)
     json["telephone"] = u.Telephone;
     json["isAnonymous"] = u.IsAnonymous;
     json["password"] = u.Password;
+    json["services"] = u.Services.Select(OwnedJson).Where(s => s != null).ToList();
     return json;
 }
 
@@ -657,7 +657,7 @@ string NextId(IEnumerable<string> ids)
 
 string FieldKey(Dictionary<string, string> fields, string value)
 {
-    return value == "" ? "" : fields.ContainsKey(value) ? value : fields.FirstOrDefault(f => f.Value == value).Key;
+    return fields.ContainsKey(value) ? value : fields.FirstOrDefault(f => f.Value == value).Key;
 }
 
 List<string> ServiceIds(IFormCollection form)
