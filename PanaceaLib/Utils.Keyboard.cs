@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using PanaceaLib.Controls;
 using PanaceaLib.Interfaces;
@@ -37,11 +38,14 @@ namespace PanaceaLib
         {
             if (box == null)
                 return;
-            box.GotFocus += (sender, args) =>
+            RoutedEventHandler show = (sender, args) =>
             {
-                if (!(Host.CurrentPage is IDoesNotAcceptKeyboard))
+                if (!(Host.CurrentPage is IDoesNotAcceptKeyboard && Host.CurrentPage.IsAncestorOf(box)))
                     Host.ThemeManager?.ShowKeyboard(type);
             };
+            box.GotFocus += show;
+            // a tap on the box that kept the focus after the keyboard was hidden
+            box.AddHandler(UIElement.PreviewMouseUpEvent, show);
             box.LostFocus += (sender, args) => Host.ThemeManager?.HideKeyboard();
         }
     }

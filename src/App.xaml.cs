@@ -63,7 +63,7 @@ namespace Panacea
                 await window.Init();
 
                 splash.ReportProgress("Loading the theme...");
-                var terminal = await Host.HospitalServer.GetObject<TerminalInfo>("get_terminal_info/");
+                var terminal = await Host.HospitalServer.GetObject<TerminalInfo>("get_terminal_info/", null, null, true);
                 if (terminal.Success)
                 {
                     Host.TerminalInfo = terminal.Result;

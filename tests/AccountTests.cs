@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Panacea.Controls;
@@ -84,6 +85,11 @@ namespace Panacea.Tests
             Assert.Equal("Anna", response.Result.FirstName);
             Assert.Equal(new DateTime(1991, 3, 4), response.Result.DateOfBirth);
             Assert.Equal("2109999999", response.Result.Telephone);
+            var changed = new List<string>();
+            Assert.IsAssignableFrom<INotifyPropertyChanged>(Host.User).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            Host.User.FirstName = response.Result.FirstName;
+            Host.User.Telephone = response.Result.Telephone;
+            Assert.Equal(new[] { "FirstName", "Telephone" }, changed);
         }
 
         [Fact]
@@ -99,6 +105,11 @@ namespace Panacea.Tests
             await Host.LogoutUser();
             await SignIn(newEmail, "246810");
             Assert.Equal(registered.Id, Host.User.ID);
+            var taken = await Host.HospitalServer.GetObject<User>("update_credentials/",
+                Fields("old_password", "246810", "password", (await Register(NewEmail())).Password));
+            Assert.False(taken.Success);
+            Assert.True((await Host.HospitalServer.GetObject<User>("update_credentials/", Fields("old_password", "246810", "password", "482913"))).Success);
+            Assert.False((await Host.HospitalServer.GetObject<User>("update_user/", Fields("date_of_birth", "1980-05-14"))).Success);
         }
     }
 }

@@ -41,6 +41,9 @@ namespace Panacea.Tests
             Assert.True(result.Success);
             Assert.NotNull(Host.User.ID);
             Assert.True((await Host.HospitalServer.GetObject<List<Service>>("billing/get_user_services/")).Success);
+            var credentials = await Host.HospitalServer.GetObject<User>("update_credentials/", AccountTests.Fields(
+                "old_password", "", "e_mail", Guid.NewGuid().ToString("N") + "@example.org", "password", "975310"));
+            Assert.True(credentials.Success, credentials.Error);
         }
 
         [Fact]

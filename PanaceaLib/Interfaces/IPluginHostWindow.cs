@@ -29,6 +29,8 @@ namespace PanaceaLib.Interfaces
         void DownloadFile(string url, Action<string> downloadedCallback, Action failedCallback);
         void StartTutorial();
         void RequestMagicPin();
+        void ShowOnScreenKeyboard();
+        void HideOnScreenKeyboard();
 
         void Help();
         event EventHandler<bool> HelpStatusChanged;

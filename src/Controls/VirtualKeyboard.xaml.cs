@@ -66,6 +66,7 @@ namespace Panacea.Controls
                             if (InputLanguageManager.Current.CurrentInputLanguage.Name == ((CultureInfo) c.Tag).Name) languages.SelectedItem = c;
                         }
                     };
+                    SetLanguages(Host.InputLanguages);
                 }
                 catch
                 {

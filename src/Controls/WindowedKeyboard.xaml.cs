@@ -12,6 +12,7 @@ namespace Panacea.Controls
         public WindowedKeyboard()
         {
             InitializeComponent();
+            kb.Hide += (sender, args) => Hide();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -257,8 +257,6 @@ namespace ThemeManagers
 
         public void ShowKeyboard(KeyboardTypes type)
         {
-            if (Host.CurrentPage is IDoesNotAcceptKeyboard)
-                return;
             keyboard.Content = type == KeyboardTypes.Numeric
                 ? Host.Window.NumericKeyboard
                 : type == KeyboardTypes.Date ? Host.Window.DateKeyboard : Host.Window.NormalKeyboard;

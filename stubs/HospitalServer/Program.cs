@@ -207,6 +207,10 @@ IResult UpdateUser(UserRec user, Func<string, string> field)
     {
         return Fail("Invalid date of birth");
     }
+    if (Taken(user, dob ?? user.DateOfBirth, user.Password))
+    {
+        return Fail("Another account has this date of birth and password. Change the password first");
+    }
     user.DateOfBirth = dob ?? user.DateOfBirth;
     user.FirstName = field("first_name") == "" ? user.FirstName : field("first_name");
     user.LastName = field("last_name") == "" ? user.LastName : field("last_name");
@@ -216,7 +220,7 @@ IResult UpdateUser(UserRec user, Func<string, string> field)
 
 IResult UpdateCredentials(UserRec user, Func<string, string> field)
 {
-    if (field("old_password") != user.Password)
+    if (!user.IsAnonymous && field("old_password") != user.Password)
     {
         return Fail("Wrong password");
     }
@@ -230,12 +234,17 @@ IResult UpdateCredentials(UserRec user, Func<string, string> field)
     {
         return Fail("E-mail already registered");
     }
+    var password = field("password") == "" ? user.Password : field("password");
+    if (Taken(user, user.DateOfBirth, password))
+    {
+        return Fail("This password can't be used. Please choose another");
+    }
     if (email != "")
     {
         user.Email = email;
         user.IsAnonymous = false;
     }
-    user.Password = field("password") == "" ? user.Password : field("password");
+    user.Password = password;
     return Ok(UserJson(user));
 }
 
@@ -643,11 +652,17 @@ string NewPassword(DateTime? dob)
     while (true)
     {
         var password = RandomNumberGenerator.GetInt32(100000, 1000000).ToString(invariant);
-        if (dob == null || !db.Users.Any(u => u.DateOfBirth?.Date == dob.Value.Date && u.Password == password))
+        if (!Taken(null, dob, password))
         {
             return password;
         }
     }
+}
+
+// Whether another account than this one has the date of birth and password.
+bool Taken(UserRec user, DateTime? dob, string password)
+{
+    return dob != null && db.Users.Any(u => u != user && u.DateOfBirth?.Date == dob.Value.Date && u.Password == password);
 }
 
 string NextId(IEnumerable<string> ids)
