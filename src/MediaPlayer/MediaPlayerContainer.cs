@@ -57,17 +57,25 @@ namespace Panacea.MediaPlayer
                 Host.ThemeManager.Toast(new Translator("core").Translate("Please use your bedside terminal to access this feature"), 5000);
                 return;
             }
+            _remote?.Close();
             CurrentScreencastedRequest = request;
             CurrentScreencastedChannel = request.Channel;
-            _remote?.Close();
-            _remote = new RemoteControl();
-            _remote.Closed += (s, e) =>
+            var remote = _remote = new RemoteControl();
+            remote.Closed += (s, e) =>
             {
                 if (s != _remote) return;
                 _remote = null;
                 Host.ThemeManager.HidePopup((FrameworkElement)s);
+                EndScreencast();
             };
-            Host.ThemeManager.ShowPopup(_remote);
+            remote.ReturnLocalrequested += (s, e) =>
+            {
+                var local = CurrentScreencastedRequest;
+                Stop();
+                PlayLocal(local, false);
+            };
+            // the popup's own close button closes the remote too
+            Host.ThemeManager.ShowPopup(remote).Closed += (s, e) => remote.Close();
         }
 
         public void Stop()

@@ -560,8 +560,12 @@ namespace Panacea.Pages
         {
             try
             {
-                dynamic o = JsonSerializer.DeserializeFromString(JsonText.Text, typeof(object));
-                Host.WebSocketCommunicator.Emit(VerbText.Text, o);
+                // without this scope ServiceStack reads an object as its text
+                using (JsConfig.With(new Config { ConvertObjectTypesIntoStringDictionary = true, TryToParsePrimitiveTypeValues = true }))
+                {
+                    dynamic o = JsonSerializer.DeserializeFromString(JsonText.Text, typeof(object));
+                    Host.WebSocketCommunicator.Emit(VerbText.Text, o);
+                }
             }
             catch
             {

@@ -30,7 +30,7 @@ var jsonOptions = new JsonSerializerOptions
 var db = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")), jsonOptions);
 var gate = new object();
 var requests = new List<StoredRequest>();
-var uploads = new Dictionary<string, Upload>();
+var uploads = new Dictionary<string, byte[]>();
 var issues = new Dictionary<int, XElement>();
 var sockets = new ConcurrentDictionary<WebSocket, SemaphoreSlim>();
 
@@ -38,10 +38,10 @@ app.MapGet("/", () => "Hospital server stand-in (billing: " + (paid ? "paid" : "
 
 #region API
 
-app.MapMethods("/api/{mac}/{site}/{userId}/{**path}", new[] { "GET", "POST" }, async (HttpContext ctx, string userId, string path) =>
+app.MapPost("/api/{mac}/{site}/{userId}/{**path}", async (HttpContext ctx, string userId, string path) =>
 {
     var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
-    Func<string, string> field = key => (form != null && form.ContainsKey(key) ? form[key].ToString() : ctx.Request.Query[key].ToString()).Trim();
+    Func<string, string> field = key => (form != null && form.ContainsKey(key) ? form[key].ToString() : "").Trim();
     string notice;
     IResult answer;
     lock (gate)
@@ -297,7 +297,7 @@ IResult RefundLedger(UserRec user, string ledgerId, Func<string, string> field)
     {
         return Fail(reason == null ? "Unknown refund reason" : "Unknown refund method");
     }
-    var removed = field("refundUserItemsRemoved").ToLowerInvariant() is "true" or "1" or "on";
+    var removed = field("refundUserItemsRemoved") == "true";
     var refund = new LedgerRec
     {
         Id = NextId(db.Ledger.Select(l => l.Id)),
@@ -468,7 +468,7 @@ app.MapPost("/redmine/uploads.xml", async (HttpContext ctx) =>
     var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
     lock (gate)
     {
-        uploads[token] = new Upload(token, ctx.Request.Query["filename"].ToString(), body.ToArray());
+        uploads[token] = body.ToArray();
     }
     return Xml(201, new XElement("upload", new XElement("token", token)));
 });
@@ -503,10 +503,8 @@ app.MapPost("/redmine/issues.xml", async (HttpContext ctx) =>
             }
             attachments.Add(new XElement("attachment",
                 new XElement("id", issues.Values.Sum(i => i.Element("attachments").Elements().Count()) + attachments.Elements().Count() + 1),
-                new XElement("filename", (string)upload.Element("filename") ?? file.FileName),
-                new XElement("filesize", file.Bytes.Length),
-                new XElement("content_type", (string)upload.Element("content_type") ?? "application/octet-stream"),
-                new XElement("description", (string)upload.Element("description") ?? "")));
+                new XElement("filename", (string)upload.Element("filename") ?? ""),
+                new XElement("filesize", file.Length)));
         }
         var id = issues.Count + 1;
         var issue = new XElement("issue", new XElement("id", id), new XElement("project", new XAttribute("id", (string)posted.Element("project_id") ?? "")));
@@ -517,19 +515,9 @@ app.MapPost("/redmine/issues.xml", async (HttpContext ctx) =>
     }
 });
 
-app.MapGet("/redmine/issues/{id}.xml", (int id) =>
-{
-    lock (gate)
-    {
-        return issues.TryGetValue(id, out var issue) ? Xml(200, issue) : Results.StatusCode(404);
-    }
-});
-
 bool KnownKey(HttpContext ctx)
 {
-    var key = ctx.Request.Headers["X-Redmine-API-Key"].ToString();
-    key = key == "" ? ctx.Request.Query["key"].ToString() : key;
-    return db.TicketApiKeys.Contains(key);
+    return db.TicketApiKeys.Contains(ctx.Request.Headers["X-Redmine-API-Key"].ToString());
 }
 
 IResult Xml(int status, XElement element)
@@ -681,7 +669,7 @@ List<string> ServiceIds(IFormCollection form)
     {
         return new List<string>();
     }
-    return form.Keys.Where(k => k == "serviceIDs" || k.StartsWith("serviceIDs["))
+    return form.Keys.Where(k => k.StartsWith("serviceIDs["))
         .OrderBy(k => int.TryParse(k.Substring("serviceIDs".Length).Trim('[', ']'), out var i) ? i : -1)
         .SelectMany(k => form[k].ToArray())
         .Where(v => !string.IsNullOrWhiteSpace(v))
@@ -791,7 +779,5 @@ class AdminRec
 }
 
 record StoredRequest(string Id, string UserId, string RequestType, string Text, DateTime Timestamp);
-
-record Upload(string Token, string FileName, byte[] Bytes);
 
 #endregion

@@ -1,10 +1,9 @@
-// Replacement for the Redmine ticket client library, which isn't served: only what the developer
-// page uses (upload a file, create an issue) over Redmine's REST API in XML.
+// Replacement for the Redmine ticket client library, which isn't served: the format of the REST
+// calls (the developer page uses xml).
 namespace Redmine.Net.Api
 {
     public enum MimeFormat
     {
-        xml,
-        json
+        xml
     }
 }

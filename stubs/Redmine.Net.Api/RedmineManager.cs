@@ -16,69 +16,50 @@ namespace Redmine.Net.Api
     public class RedmineManager
     {
         private const string ApiKeyHeader = "X-Redmine-API-Key";
+        private readonly string _host;
+        private readonly string _apiKey;
+        private readonly bool _verifyServerCert;
 
         public RedmineManager(string host, string apiKey, MimeFormat mimeFormat, bool verifyServerCert)
         {
             if (string.IsNullOrEmpty(host)) throw new ArgumentNullException("host");
-            if (mimeFormat != MimeFormat.xml)
-            {
-                throw new NotSupportedException("Only the xml format is implemented.");
-            }
-            Host = host.TrimEnd('/');
-            ApiKey = apiKey;
-            MimeFormat = mimeFormat;
-            VerifyServerCert = verifyServerCert;
+            _host = host.TrimEnd('/');
+            _apiKey = apiKey;
+            _verifyServerCert = verifyServerCert;
         }
 
-        public string Host { get; private set; }
-
-        public string ApiKey { get; private set; }
-
-        public MimeFormat MimeFormat { get; private set; }
-
-        public bool VerifyServerCert { get; private set; }
-
         /// <summary>
-        /// Uploads the bytes and returns the upload with the server's token (FileName and
-        /// ContentType are for the caller to fill before attaching it).
+        /// Uploads the bytes and returns the upload with the server's token (FileName is for the
+        /// caller to fill before attaching it).
         /// </summary>
         public Upload UploadFile(byte[] data)
         {
             if (data == null) throw new ArgumentNullException("data");
-            var answer = Post("/uploads.xml", "application/octet-stream", data);
-            var upload = answer.Root;
+            var upload = Post("/uploads.xml", "application/octet-stream", data).Root;
             var token = upload == null ? null : (string)upload.Element("token");
             if (string.IsNullOrEmpty(token))
             {
-                throw new RedmineException("The server's answer to the upload has no token.", null, null);
+                throw new RedmineException("The server's answer to the upload has no token.", null);
             }
-            return new Upload
-            {
-                Token = token,
-                ContentType = "application/octet-stream"
-            };
+            return new Upload { Token = token };
         }
 
         /// <summary>
-        /// Creates the object on the server and returns it as the server kept it. Only Issue is
-        /// implemented.
+        /// Creates the issue on the server.
         /// </summary>
-        public T CreateObject<T>(T obj) where T : class
+        public void CreateObject(Issue issue)
         {
-            if (obj == null) throw new ArgumentNullException("obj");
-            var issue = obj as Issue;
-            if (issue == null)
+            if (issue == null) throw new ArgumentNullException("issue");
+            var answer = Post("/issues.xml", "application/xml; charset=utf-8", Encoding.UTF8.GetBytes(IssueToXml(issue).ToString(SaveOptions.DisableFormatting)));
+            if (answer.Root == null || answer.Root.Name != "issue")
             {
-                throw new NotSupportedException("Only issues can be created.");
+                throw new RedmineException("The server's answer is not an issue.", null);
             }
-            var body = Encoding.UTF8.GetBytes(IssueToXml(issue).ToString(SaveOptions.DisableFormatting));
-            var answer = Post("/issues.xml", "application/xml; charset=utf-8", body);
-            return (T)(object)IssueFromXml(answer.Root, issue);
         }
 
         #region xml
 
-        private static XDocument IssueToXml(Issue issue)
+        private static XElement IssueToXml(Issue issue)
         {
             var root = new XElement("issue");
             AddText(root, "subject", issue.Subject);
@@ -96,65 +77,11 @@ namespace Redmine.Net.Api
                     var element = new XElement("upload");
                     AddText(element, "token", upload.Token);
                     AddText(element, "filename", upload.FileName);
-                    AddText(element, "description", upload.Description);
-                    AddText(element, "content_type", upload.ContentType);
                     uploads.Add(element);
                 }
                 root.Add(uploads);
             }
-            return new XDocument(root);
-        }
-
-        /// <summary>
-        /// The issue as the server answered it; what the answer lacks is taken from the one sent.
-        /// </summary>
-        private static Issue IssueFromXml(XElement element, Issue sent)
-        {
-            if (element == null || element.Name != "issue")
-            {
-                throw new RedmineException("The server's answer is not an issue.", null, null);
-            }
-            int id;
-            if (!int.TryParse((string)element.Element("id"), NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
-            {
-                throw new RedmineException("The server's answer has no issue id.", null, null);
-            }
-            return new Issue
-            {
-                Id = id,
-                Subject = (string)element.Element("subject") ?? sent.Subject,
-                Description = (string)element.Element("description") ?? sent.Description,
-                Project = ReadName(element.Element("project"), sent.Project),
-                Status = ReadName(element.Element("status"), sent.Status),
-                Tracker = ReadName(element.Element("tracker"), sent.Tracker),
-                Priority = ReadName(element.Element("priority"), sent.Priority),
-                AssignedTo = ReadName(element.Element("assigned_to"), sent.AssignedTo),
-                Uploads = sent.Uploads
-            };
-        }
-
-        /// <summary>
-        /// Redmine writes references as &lt;project id="1" name="..."/&gt;; without one (or without
-        /// its name, for the same id) the sent reference stands.
-        /// </summary>
-        private static IdentifiableName ReadName(XElement element, IdentifiableName sent)
-        {
-            if (element == null) return sent;
-            int id;
-            if (!int.TryParse((string)element.Attribute("id"), NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
-            {
-                return sent;
-            }
-            var name = (string)element.Attribute("name");
-            if (name == null && sent != null && sent.Id == id)
-            {
-                name = sent.Name;
-            }
-            return new IdentifiableName
-            {
-                Id = id,
-                Name = name
-            };
+            return root;
         }
 
         private static void AddText(XElement parent, string name, string value)
@@ -179,28 +106,24 @@ namespace Redmine.Net.Api
 
         private XDocument Post(string path, string contentType, byte[] body)
         {
-            using (var client = new RedmineWebClient { VerifyServerCert = VerifyServerCert })
+            using (var client = new RedmineWebClient { VerifyServerCert = _verifyServerCert })
             {
                 client.Headers[HttpRequestHeader.ContentType] = contentType;
-                if (!string.IsNullOrEmpty(ApiKey))
+                if (!string.IsNullOrEmpty(_apiKey))
                 {
-                    client.Headers[ApiKeyHeader] = ApiKey;
+                    client.Headers[ApiKeyHeader] = _apiKey;
                 }
                 byte[] answer;
                 try
                 {
-                    answer = client.UploadData(Host + path, "POST", body);
+                    answer = client.UploadData(_host + path, "POST", body);
                 }
                 catch (WebException e)
                 {
                     var response = e.Response as HttpWebResponse;
-                    if (response != null)
-                    {
-                        throw new RedmineException(
-                            "POST " + path + " answered " + (int)response.StatusCode + " " + response.StatusDescription,
-                            response.StatusCode, e);
-                    }
-                    throw new RedmineException("POST " + path + " failed: " + e.Message, null, e);
+                    throw new RedmineException(response != null
+                        ? "POST " + path + " answered " + (int)response.StatusCode + " " + response.StatusDescription
+                        : "POST " + path + " failed: " + e.Message, e);
                 }
                 try
                 {
@@ -211,7 +134,7 @@ namespace Redmine.Net.Api
                 }
                 catch (XmlException e)
                 {
-                    throw new RedmineException("The server's answer to POST " + path + " is not XML.", null, e);
+                    throw new RedmineException("The server's answer to POST " + path + " is not XML.", e);
                 }
             }
         }

@@ -10,7 +10,6 @@ namespace Redmine.Net.Api
         public RedmineWebClient()
         {
             VerifyServerCert = true;
-            Timeout = TimeSpan.FromSeconds(100);
         }
 
         /// <summary>
@@ -18,12 +17,9 @@ namespace Redmine.Net.Api
         /// </summary>
         public bool VerifyServerCert { get; set; }
 
-        public TimeSpan Timeout { get; set; }
-
         protected override WebRequest GetWebRequest(Uri address)
         {
             var request = base.GetWebRequest(address);
-            request.Timeout = (int)Timeout.TotalMilliseconds;
             var http = request as HttpWebRequest;
             if (http != null && !VerifyServerCert)
             {

@@ -5,11 +5,6 @@ namespace Redmine.Net.Api.Types
 {
     public class Issue
     {
-        /// <summary>
-        /// Given by the server when the issue is created.
-        /// </summary>
-        public int Id { get; set; }
-
         public string Subject { get; set; }
 
         public string Description { get; set; }

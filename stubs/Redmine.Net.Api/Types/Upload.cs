@@ -7,9 +7,5 @@ namespace Redmine.Net.Api.Types
         public string Token { get; set; }
 
         public string FileName { get; set; }
-
-        public string ContentType { get; set; }
-
-        public string Description { get; set; }
     }
 }
