@@ -70,8 +70,9 @@ namespace Panacea.MediaPlayer
             };
             remote.ReturnLocalrequested += (s, e) =>
             {
+                // the remote sends the paired terminal its stop itself
                 var local = CurrentScreencastedRequest;
-                Stop();
+                EndScreencast();
                 PlayLocal(local, false);
             };
             // the popup's own close button closes the remote too

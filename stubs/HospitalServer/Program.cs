@@ -107,7 +107,7 @@ IResult Handle(string userId, string path, Func<string, string> field, List<stri
             return admin == null || admin.Password != field("password") ? Fail("Wrong administrator password") : Ok(new { administrator = admin.Username });
         }
         case "billing/get_user_services":
-            return user == null ? Fail(noUser) : Ok(user.Services.Select(OwnedJson).Where(s => s != null).ToList());
+            return user == null ? Fail(noUser) : Ok(OwnedJson(user));
         case "billing/get_payment_history":
             return user == null ? Fail(noUser) : Ok(db.Ledger.Where(l => l.UserId == user.Id).Select(LedgerJson).ToList());
         case "billing/get_services_and_packages":
@@ -562,7 +562,7 @@ Dictionary<string, object> UserJson(UserRec u)
     json["telephone"] = u.Telephone;
     json["isAnonymous"] = u.IsAnonymous;
     json["password"] = u.Password;
-    json["services"] = u.Services.Select(OwnedJson).Where(s => s != null).ToList();
+    json["services"] = OwnedJson(u);
     return json;
 }
 
@@ -580,10 +580,19 @@ Dictionary<string, object> ServiceJson(ServiceRec s, OwnedService owned = null)
     return json;
 }
 
-Dictionary<string, object> OwnedJson(OwnedService owned)
+// The user's owned services, as get_user_services/ and the sign-in answer write them.
+List<Dictionary<string, object>> OwnedJson(UserRec user)
 {
-    var service = db.Services.FirstOrDefault(s => s.Id == owned.ServiceId);
-    return service == null ? null : ServiceJson(service, owned);
+    var json = new List<Dictionary<string, object>>();
+    foreach (var owned in user.Services)
+    {
+        var service = db.Services.FirstOrDefault(s => s.Id == owned.ServiceId);
+        if (service != null)
+        {
+            json.Add(ServiceJson(service, owned));
+        }
+    }
+    return json;
 }
 
 Dictionary<string, object> PackageJson(PackageRec p)
