@@ -155,7 +155,8 @@ namespace Panacea
                         }
                         catch
                         {
-                            // ignored
+                            if (ee.Error != null)
+                                failedCallback();
                         }
                     }
                     wc.Dispose();
@@ -168,6 +169,7 @@ namespace Panacea
                 }
                 catch
                 {
+                    f.Close();
                     Host.ThemeManager.Toast(
                         new Translator("core").Translate("The resource could not be found. Please contact support."), 5000);
                     failedCallback();
@@ -181,7 +183,7 @@ namespace Panacea
             f.Show();
             if (File.Exists(IBTCache.GetFileName(url)))
             {
-                f.Visibility = Visibility.Hidden;
+                f.Close();
                 if (downloadedCallback != null)
                     downloadedCallback(IBTCache.GetFileName(url));
             }
@@ -197,7 +199,7 @@ namespace Panacea
                 wc.DownloadFileCompleted += (oo, ee) =>
                 {
                     f.Close();
-                    if (!ee.Cancelled)
+                    if (!ee.Cancelled && ee.Error == null)
                     {
                         if (downloadedCallback != null)
                             downloadedCallback(IBTCache.GetFileName(url));
@@ -206,6 +208,8 @@ namespace Panacea
                     {
                         if (File.Exists(IBTCache.GetFileName(url)))
                             File.Delete(IBTCache.GetFileName(url));
+                        if (!ee.Cancelled)
+                            failedCallback();
                     }
                     wc.Dispose();
                 };
@@ -219,6 +223,7 @@ namespace Panacea
                 }
                 catch
                 {
+                    f.Close();
                     Host.ThemeManager.Toast(
                         new Translator("core").Translate("The resource could not be found. Please contact support."), 5000);
                     failedCallback();
@@ -648,7 +653,7 @@ namespace Panacea
 
         private void NotifyNoNetwork()
         {
-            networkchangeControl = ThemeManager.Notify("No network available", () => { NotifyNoNetwork(); });
+            networkchangeControl = ThemeManager?.Notify("No network available", () => { NotifyNoNetwork(); });
         }
 
         #endregion
@@ -673,7 +678,7 @@ namespace Panacea
 
             SizeChanged += (oo, ee) =>
             {
-                Host.FontSizeRatio = ActualHeight/1080;
+                Host.FontSizeRatio = ActualWidth/1920;
                 Host.ResizeFonts();
             };
         }
@@ -803,7 +808,7 @@ namespace Panacea
         {
             Dispatcher.Invoke(() =>
             {
-                if (screensaver != null)
+                if (screensaver != null && !screensaver.HasExited)
                     screensaver.Kill();
 
                 if (CurrentPage?.GetType() == typeof (LockBlankPage))
@@ -934,7 +939,7 @@ namespace Panacea
 
         private void Playguide()
         {
-            if (_currentGuideIndex == _helpControls.Count - 1)
+            if (_currentGuideIndex >= _helpControls.Count - 1)
             {
                 PlayThemeManagerHelp();
                 return;
@@ -1029,11 +1034,10 @@ namespace Panacea
                 {
                     members = members.Where(str => str.EndsWith(".guide")).ToList();
                     var searchString = (t.FullName.Replace('.', '/') + ".guide").ToLower();
-                    return
-                        packPath +
-                        members.Where(searchString.EndsWith)
-                            .OrderByDescending(str => str.Length)
-                            .FirstOrDefault();
+                    var match = members.Where(searchString.EndsWith)
+                        .OrderByDescending(str => str.Length)
+                        .FirstOrDefault();
+                    return match == null ? null : packPath + match;
                 }
                 else
                 {
