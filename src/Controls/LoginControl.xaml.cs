@@ -127,7 +127,7 @@ namespace Panacea.Controls
                     sc("Please provide a password");
                     return;
                 }
-                if (sender != btnLogin && string.IsNullOrEmpty(txtdob.Text))
+                if (sender != btnLogin && (string.IsNullOrEmpty(txtdob.Text) || !(txtdob.Tag is DateTime)))
                 {
                     sc("Please provide a date of birth");
                     return;
@@ -161,6 +161,8 @@ namespace Panacea.Controls
             }
             catch
             {
+                pass.Focusable = true;
+                passdob.Focusable = true;
             }
             finally { _signingIn = false; }
         }
