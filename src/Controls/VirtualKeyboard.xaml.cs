@@ -187,11 +187,11 @@ namespace Panacea.Controls
                     tb.Text += "\" AltGrValue=\"";
                     tb.CaretIndex = tb.Text.Length;
                     tb.Focus();
-                    WindowsInput.InputSimulator.SimulateKeyDown(WindowsInput.VirtualKeyCode.LSHIFT);
+                    WindowsInput.InputSimulator.SimulateKeyDown(WindowsInput.VirtualKeyCode.RMENU);
                     WindowsInput.InputSimulator.SimulateKeyDown(WindowsInput.VirtualKeyCode.LCONTROL);
                     WindowsInput.InputSimulator.SimulateKeyDown(btn.VirtualKey);
                     WindowsInput.InputSimulator.SimulateKeyUp(btn.VirtualKey);
-                    WindowsInput.InputSimulator.SimulateKeyUp(WindowsInput.VirtualKeyCode.LSHIFT);
+                    WindowsInput.InputSimulator.SimulateKeyUp(WindowsInput.VirtualKeyCode.RMENU);
                     WindowsInput.InputSimulator.SimulateKeyUp(WindowsInput.VirtualKeyCode.LCONTROL);
                     Application.DoEvents();
                     map.AltGrValue = tb.Text;
