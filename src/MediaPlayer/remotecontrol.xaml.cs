@@ -73,6 +73,7 @@ namespace Panacea.MediaPlayer
                             }
                             break;
                         case "volume":
+                            if (_volumeDragging) break;
                             volSlider.Value = msg.Volume;
                             break;
                         case "seekable":

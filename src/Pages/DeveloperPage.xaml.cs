@@ -126,8 +126,6 @@ namespace Panacea.Pages
                     types.SelectedIndex = 0;
                 }
                 rfidreaders.Text = Utils.StartupArgs["Readers"];
-                Host.RFIDReaders.CardConnected += OnCardConnectedW;
-                Host.RFIDReaders.CardDisconnected += OnCardDisconnectedW;
                 // Each reader becomes a row named after its type, so two readers of the same type
                 // share the first matching row.
                 foreach (var rfidReaderBase in Host.RFIDReaders.AllReaders)
@@ -410,6 +408,8 @@ namespace Panacea.Pages
             }
 
             Host.WebSocketCommunicator.Message += WebSocketCommunicator_Message;
+            Host.RFIDReaders.CardConnected += OnCardConnectedW;
+            Host.RFIDReaders.CardDisconnected += OnCardDisconnectedW;
             Host.HardwareManager.HandsetStateChanged += HardwareManager_HandsetStateChanged;
             unitType.Text = Host.HardwareManager.GetType().FullName;
             Host.Logger.OnLog += Host_DebugLogAdded;
@@ -451,7 +451,7 @@ namespace Panacea.Pages
         }
 
         /// <summary>
-        /// Also removes the card handlers that the constructor attached.
+        /// Also removes the card handlers that Loaded attached.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -487,10 +487,10 @@ namespace Panacea.Pages
                                                      {
                                                          allTypes.Add(e.Sender);
                                                      }
-                                                     // The casts make these reference comparisons; the
-                                                     // "all" literal is interned, so it matches the entry
-                                                     // inserted in the constructor.
-                                                     if ((object)e.Sender == types.SelectedItem || types.SelectedItem == (object)"all")
+                                                     // The sender is compared by value; the "all" literal is
+                                                     // interned, so it matches the entry inserted in the
+                                                     // constructor.
+                                                     if (e.Sender == types.SelectedItem as string || types.SelectedItem == (object)"all")
                                                      {
                                                          logs.Add(e);
                                                      }
