@@ -58,6 +58,10 @@ namespace Panacea.Pages
                 }
                 catch
                 {
+                    Host.ThemeManager.ShowPopup(new SimpleContentForPopup
+                    {
+                        Text = new Translator("core").Translate("Request was not sent. Please try again later..")
+                    }, "", PopupType.Error);
                 }
             });
         }
