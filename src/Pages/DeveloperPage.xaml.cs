@@ -222,8 +222,8 @@ namespace Panacea.Pages
         {
             // The account's API key is carried in the selected ComboBoxItem's Tag; without a
             // tagged item nothing is sent.
-            var createTicketText = (cmbKey.SelectedItem as ComboBoxItem)?.Tag;
-            if (createTicketText == null)
+            var selectedAccount = (cmbKey.SelectedItem as ComboBoxItem)?.Tag;
+            if (selectedAccount == null)
             {
                 MessageBox.Show("Please select an account");
                 return;
@@ -280,9 +280,9 @@ namespace Panacea.Pages
 
                         fs.Close();
 
-                        var host = mgr.UploadFile(bytes);
-                        host.FileName = "log.txt";
-                        uploads.Add(host);
+                        var logUpload = mgr.UploadFile(bytes);
+                        logUpload.FileName = "log.txt";
+                        uploads.Add(logUpload);
                         // error.txt is optional and attached only when it exists.
                         if (File.Exists(Utils.Path() + "error.txt"))
                         {
@@ -335,16 +335,16 @@ namespace Panacea.Pages
             }
         }
 
-        private void exit_Click_1(object sender, RoutedEventArgs e)
+        private void exit_Click(object sender, RoutedEventArgs e)
         {
             Application.Current.Shutdown();
         }
 
         /// <summary>
         /// Deletes user.txt before restarting, ignoring delete failures so the restart still
-        /// happens; exit_Click_4 restarts with that file kept.
+        /// happens; restartWithUser_Click restarts with that file kept.
         /// </summary>
-        private async void exit_Click_2(object sender, RoutedEventArgs e)
+        private async void restart_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -359,7 +359,7 @@ namespace Panacea.Pages
             await App.Restart("Restart from user (Developer page exit button).");
         }
 
-        private async void exit_Click_4(object sender, RoutedEventArgs e)
+        private async void restartWithUser_Click(object sender, RoutedEventArgs e)
         {
             await App.Restart("Restart from user (Developer page exit button).");
         }
@@ -368,7 +368,7 @@ namespace Panacea.Pages
         /// Opens a fresh DeveloperPage in its own window owned by the current one, then navigates
         /// the host back away from this page.
         /// </summary>
-        private void exit_Click_3(object sender, RoutedEventArgs e)
+        private void newwindow_Click(object sender, RoutedEventArgs e)
         {
             var window = new Window
             {
@@ -635,13 +635,13 @@ using System.Diagnostics;
                 // framework assemblies are referenced by their GAC paths under the Windows folder.
                 cp.ReferencedAssemblies.Add(Utils.Path() + "Lib\\PanaceaLib.dll");
                 cp.ReferencedAssemblies.Add(Utils.Path() + "Lib\\WebSocketCommunication.dll");
-                var az1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Microsoft.NET\\assembly\\GAC_MSIL");
-                var az2 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Microsoft.NET\\assembly\\GAC_32");
-                cp.ReferencedAssemblies.Add(az1+ "\\System\\v4.0_4.0.0.0__b77a5c561934e089\\System.dll");
-                cp.ReferencedAssemblies.Add(az1 + "\\WindowsBase\\v4.0_4.0.0.0__31bf3856ad364e35\\WindowsBase.dll");
-                cp.ReferencedAssemblies.Add(az1 + "\\\\PresentationFramework\\v4.0_4.0.0.0__31bf3856ad364e35\\PresentationFramework.dll");
-                cp.ReferencedAssemblies.Add(az2 + "\\PresentationCore\\v4.0_4.0.0.0__31bf3856ad364e35\\PresentationCore.dll");
-                cp.ReferencedAssemblies.Add(az1 + "\\System.Xaml\\v4.0_4.0.0.0__b77a5c561934e089\\System.Xaml.dll");
+                var gacMsil = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Microsoft.NET\\assembly\\GAC_MSIL");
+                var gac32 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Microsoft.NET\\assembly\\GAC_32");
+                cp.ReferencedAssemblies.Add(gacMsil+ "\\System\\v4.0_4.0.0.0__b77a5c561934e089\\System.dll");
+                cp.ReferencedAssemblies.Add(gacMsil + "\\WindowsBase\\v4.0_4.0.0.0__31bf3856ad364e35\\WindowsBase.dll");
+                cp.ReferencedAssemblies.Add(gacMsil + "\\\\PresentationFramework\\v4.0_4.0.0.0__31bf3856ad364e35\\PresentationFramework.dll");
+                cp.ReferencedAssemblies.Add(gac32 + "\\PresentationCore\\v4.0_4.0.0.0__31bf3856ad364e35\\PresentationCore.dll");
+                cp.ReferencedAssemblies.Add(gacMsil + "\\System.Xaml\\v4.0_4.0.0.0__b77a5c561934e089\\System.Xaml.dll");
                 cp.GenerateExecutable = false;
                 cp.WarningLevel = 0;
                 cr = codeProvider.CompileAssemblyFromSource(cp, sourceCode);
