@@ -33,16 +33,11 @@ namespace Panacea.Controls
                 };
                 try
                 {
-                    // The cast to ServerCommunicator is needed to reach GetObject. Any other
-                    // HospitalServer type throws InvalidCastException, which the empty catch
-                    // swallows.
-                    ServerResponse<RegisterResponse> result = await ((PanaceaLib.Implementations.ServerCommunication.ServerCommunicator)Host.HospitalServer).GetObject<RegisterResponse>("register_user/", data);
+                    ServerResponse<RegisterResponse> result = await Host.HospitalServer.GetObject<RegisterResponse>("register_user/", data);
                     // On failure or any exception nothing happens, and the page stays where it is.
                     if (result.Success)
                     {
-                        RegisterResponse response = result.Result;
-
-                        await Host.SetUser(new User() { ID = response.Id, IsAnonymous = true });
+                        await Host.SetUser(new User() { ID = result.Result.Id, IsAnonymous = true });
                     }
                 }
                 catch

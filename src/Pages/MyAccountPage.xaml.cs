@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using PanaceaLib;
 using PanaceaLib.Controls;
 using PanaceaLib.Controls.Popups;
-using PanaceaLib.Implementations.ServerCommunication;
 using PanaceaLib.Interfaces;
 using PanaceaLib.Services;
 
@@ -22,9 +21,9 @@ namespace Panacea.Pages
 		/// <summary>
 		///     Visibility of the services section
 		/// </summary>
-		public System.Windows.Visibility ServicesVisible
+		public Visibility ServicesVisible
 		{
-			get { return (System.Windows.Visibility)GetValue(ServicesVisibleProperty); }
+			get { return (Visibility)GetValue(ServicesVisibleProperty); }
 			set { SetValue(ServicesVisibleProperty, value); }
 		}
 
@@ -32,8 +31,8 @@ namespace Panacea.Pages
 		///     The dependency property for the visibility of the services section.
 		/// </summary>
 		public static readonly DependencyProperty ServicesVisibleProperty =
-			DependencyProperty.Register("ServicesVisible", typeof(System.Windows.Visibility), typeof(MyAccountPage),
-				new PropertyMetadata(System.Windows.Visibility.Collapsed));
+			DependencyProperty.Register("ServicesVisible", typeof(Visibility), typeof(MyAccountPage),
+				new PropertyMetadata(Visibility.Collapsed));
 
 		public MyAccountPage()
 		{
@@ -41,28 +40,28 @@ namespace Panacea.Pages
 			DataContext = Host.User;
 		}
 
-		private void Hyperlink_OnClick(object sender, RoutedEventArgs e)
+		private void UpdateAccount_OnClick(object sender, RoutedEventArgs e)
 		{
 			Host.ShowPage(new UpdateAccountPage(), true);
 		}
 
-		private void Hyperlink2_OnClick(object sender, RoutedEventArgs e)
+		private void UpdateCredentials_OnClick(object sender, RoutedEventArgs e)
 		{
 			Host.ShowPage(new UpdateUserCredentials(), true);
 		}
 
-		private void Hyperlink3_OnClick(object sender, RoutedEventArgs e)
+		private void ChangePassword_OnClick(object sender, RoutedEventArgs e)
 		{
-			IPopup p = null;
-			Controls.Popups.PasswordRequestPopup pp = new Controls.Popups.PasswordRequestPopup();
+			IPopup popup = null;
+			var passwordRequest = new Controls.Popups.PasswordRequestPopup();
 			EventHandler handler = null;
 			handler = (o, a) =>
 			{
-				Host.ThemeManager.HidePopup(p);
-				pp.Done -= handler;
+				Host.ThemeManager.HidePopup(popup);
+				passwordRequest.Done -= handler;
 			};
-			pp.Done += handler;
-			p = Host.ThemeManager.ShowPopup(pp, null, PopupType.WithBlockingBackground, true, true);
+			passwordRequest.Done += handler;
+			popup = Host.ThemeManager.ShowPopup(passwordRequest, null, PopupType.WithBlockingBackground, true, true);
 		}
 
 		private async void gotocapture_Click(object sender, RoutedEventArgs e)
@@ -75,7 +74,7 @@ namespace Panacea.Pages
 		{
 			try
 			{
-				var res = await ((ServerCommunicator)Host.HospitalServer).GetObject<List<Service>>("billing/get_user_services/");
+				var res = await Host.HospitalServer.GetObject<List<Service>>("billing/get_user_services/");
 				if (res.Success) Host.User.Services = res.Result;
 			}
 			catch
@@ -84,14 +83,14 @@ namespace Panacea.Pages
 
 			if (Host.User.ActiveServices != null)
 				ServicesVisible = (Host.User.ActiveServices.Count > 0)
-					? System.Windows.Visibility.Collapsed
-					: System.Windows.Visibility.Visible;
+					? Visibility.Collapsed
+					: Visibility.Visible;
 			else
-				ServicesVisible = System.Windows.Visibility.Visible;
+				ServicesVisible = Visibility.Visible;
 
 			try
 			{
-				var res = await ((ServerCommunicator)Host.HospitalServer).GetObject<List<Ledger>>("billing/get_payment_history/");
+				var res = await Host.HospitalServer.GetObject<List<Ledger>>("billing/get_payment_history/");
 				if (res.Success)
 				{
 					var result = res.Result;

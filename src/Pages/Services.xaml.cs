@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using Panacea.Controls.Services;
 using Panacea.ServerResponseModels;
 using PanaceaLib;
-using PanaceaLib.Implementations.ServerCommunication;
 using PanaceaLib.Services;
 using DateTime = System.DateTime;
 
@@ -24,7 +23,7 @@ namespace Panacea.Pages
         public List<Service> services;
 
         public static readonly DependencyProperty HasPackagesProperty =
-            DependencyProperty.Register("HasPackages", typeof(bool), typeof(Panacea.Pages.Services), new PropertyMetadata(default(bool)));
+            DependencyProperty.Register("HasPackages", typeof(bool), typeof(Services), new PropertyMetadata(default(bool)));
 
         public bool HasPackages
         {
@@ -32,7 +31,7 @@ namespace Panacea.Pages
             set { SetValue(HasPackagesProperty, value); }
         } 
         public static readonly DependencyProperty HasServicesProperty =
-            DependencyProperty.Register("HasServices", typeof(bool), typeof(Panacea.Pages.Services), new PropertyMetadata(default(bool)));
+            DependencyProperty.Register("HasServices", typeof(bool), typeof(Services), new PropertyMetadata(default(bool)));
 
         public bool HasServices
         {
@@ -40,7 +39,7 @@ namespace Panacea.Pages
             set { SetValue(HasServicesProperty, value); }
         } 
         public static readonly DependencyProperty HasSelectedPerDayProperty =
-            DependencyProperty.Register("HasSelectedPerDay", typeof(bool), typeof(Panacea.Pages.Services), new PropertyMetadata(default(bool)));
+            DependencyProperty.Register("HasSelectedPerDay", typeof(bool), typeof(Services), new PropertyMetadata(default(bool)));
 
         public bool HasSelectedPerDay
         {
@@ -48,7 +47,7 @@ namespace Panacea.Pages
             set { SetValue(HasSelectedPerDayProperty, value); }
         }
         public static readonly DependencyProperty SumProperty =
-            DependencyProperty.Register("Sum", typeof(double), typeof(Panacea.Pages.Services), new PropertyMetadata(default(double)));
+            DependencyProperty.Register("Sum", typeof(double), typeof(Services), new PropertyMetadata(default(double)));
 
         public double Sum
         {
@@ -94,9 +93,8 @@ namespace Panacea.Pages
             {
                 try
                 {
-                    var getSP = ((ServerCommunicator) Host.HospitalServer).GetObject<GetServicesAndPackagesResponse>("billing/get_services_and_packages/",
+                    var data = await Host.HospitalServer.GetObject<GetServicesAndPackagesResponse>("billing/get_services_and_packages/",
                         null, null, true);
-                    var data = await getSP;
                     if (data.Success)
                     {
                         var spData = data.Result;
@@ -114,7 +112,7 @@ namespace Panacea.Pages
                         {
                             NoServices?.Invoke(null, null);
                             return;
-                        };
+                        }
                         if (packages.Count == 0)
                             limitedTabs.SelectedIndex = 1;
                         foreach (var package in packages)
@@ -165,31 +163,31 @@ namespace Panacea.Pages
 
         private void packagesLimited_Click(object sender, EventArgs e)
         {
-            var package = sender as Service;
-            if (package == null)
+            var item = sender as Service;
+            if (item == null)
                 return;
             CancelButton.Visibility = Visibility.Hidden;
             CancelButtonServices.Visibility = Visibility.Visible;
-            if (package is Package)
+            if (item is Package)
             {
                 CancelButton.Visibility = Visibility.Visible;
                 CancelButtonServices.Visibility = Visibility.Hidden;
                 SelectedItems.Clear();
                 packages.ForEach(lp => lp.IsChecked = false);
                 services.ForEach(lp => lp.IsChecked = false);
-                package.IsChecked = true;
+                item.IsChecked = true;
             }
             else if (SelectedItems.Any(i => i is Package))
             {
                 SelectedItems.Clear();
                 packages.ForEach(lp => lp.IsChecked = false);
                 services.ForEach(lp => lp.IsChecked = false);
-                package.IsChecked = true;
+                item.IsChecked = true;
             }
-            if (SelectedItems.Contains(package))
+            if (SelectedItems.Contains(item))
             {
-                SelectedItems.Remove(package);
-                package.IsChecked = false;
+                SelectedItems.Remove(item);
+                item.IsChecked = false;
                 CartBox.IsOpen = SelectedItems.Count > 0;
                 HasSelectedPerDay = SelectedItems.All(i=>i.IsPricePerDay);
                 UpdateSum();
@@ -199,7 +197,7 @@ namespace Panacea.Pages
             }
             else
             {
-                if (package.IsPricePerDay && SelectedItems.Any(s => !s.IsPricePerDay) || !package.IsPricePerDay && SelectedItems.Any(s => s.IsPricePerDay))
+                if (item.IsPricePerDay && SelectedItems.Any(s => !s.IsPricePerDay) || !item.IsPricePerDay && SelectedItems.Any(s => s.IsPricePerDay))
                 {
                     var warning = new Popups.ChangeServiceTypeWarning();
                     warning.Continue += (oo, ee) =>
@@ -208,9 +206,9 @@ namespace Panacea.Pages
                         SelectedItems.Clear();
                         packages.ForEach(lp => lp.IsChecked = false);
                         services.ForEach(lp => lp.IsChecked = false);
-                        package.IsChecked = true;
+                        item.IsChecked = true;
 
-                        SelectedItems.Add(package);
+                        SelectedItems.Add(item);
                         CartBox.IsOpen = SelectedItems.Count > 0;
                         HasSelectedPerDay = SelectedItems.All(i => i.IsPricePerDay);
                         UpdateSum();
@@ -221,18 +219,18 @@ namespace Panacea.Pages
                     warning.Cancel += (oo, ee) =>
                     {
                         Host.ThemeManager.HidePopup(warning);
-                        package.IsChecked = false;
+                        item.IsChecked = false;
                         CartBox.IsOpen = SelectedItems.Count > 0;
                     };
                     CartBox.IsOpen = false;
                     Host.ThemeManager.ShowPopup(warning, type: PanaceaLib.Controls.Popups.PopupType.AlertNoCloseButton, disableParent: true).Closed +=
                         (oo, ee) =>
                         {
-                            package.IsChecked = false;
+                            item.IsChecked = false;
                         };
                     return;
                 }
-                SelectedItems.Add(package);
+                SelectedItems.Add(item);
                 CartBox.IsOpen = SelectedItems.Count > 0;
                 HasSelectedPerDay = SelectedItems.All(i => i.IsPricePerDay);
                 UpdateSum();
@@ -275,7 +273,7 @@ namespace Panacea.Pages
             CartBox.IsOpen = false;
         }
 
-        private void Hyperlink_Click_1(object sender, RoutedEventArgs e)
+        private void SwitchTab_Click(object sender, RoutedEventArgs e)
         {
             if (limitedTabs.SelectedIndex == 1)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using PanaceaLib;
 using PanaceaLib.Controls;
-using PanaceaLib.Implementations.ServerCommunication;
 
 namespace Panacea.Controls.Popups
 {
@@ -21,15 +20,13 @@ namespace Panacea.Controls.Popups
 
         public event EventHandler Done;
 
-#pragma warning disable 1998
         private async void Button_Click(object sender, RoutedEventArgs e)
-#pragma warning restore 1998
         {
             await Host.Window.DoWhileBusy(async () =>
             {
                 try
                 {
-                    dynamic hash = await ((ServerCommunicator) Host.HospitalServer).GetObject("change_password/",
+                    dynamic hash = await Host.HospitalServer.GetObject("change_password/",
                         new List<KeyValuePair<string, string>>
                         {
                             new KeyValuePair<string, string>("e_mail", Host.User.Email),
@@ -39,9 +36,9 @@ namespace Panacea.Controls.Popups
 
                     Host.User.Password = hash.password.Value;
 
-                    var ppopup = new Pages.Popups.PasswordPopup();
-                    ppopup.passwordBox.Text = Host.User.Password;
-                    Host.ThemeManager.ShowPopup(ppopup);
+                    var passwordPopup = new Pages.Popups.PasswordPopup();
+                    passwordPopup.passwordBox.Text = Host.User.Password;
+                    Host.ThemeManager.ShowPopup(passwordPopup);
                     OnDone();
                     Host.SaveUserFile();
                 }
@@ -59,7 +56,7 @@ namespace Panacea.Controls.Popups
 
         #endregion
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             OnDone();
         }
