@@ -252,8 +252,7 @@ namespace Panacea
             SetTaskLockVisibility();
             try
             {
-                TResult result = await action();
-                return result;
+                return await action();
             }
             finally
             {

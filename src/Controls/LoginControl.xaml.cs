@@ -100,7 +100,7 @@ namespace Panacea.Controls
                 _signingIn = true;
                 // Shows a validation message; closing the pop-up makes both password boxes
                 // focusable again, since pass_PreviewKeyDown cleared that flag before the call.
-                var sc = new Action<string>(s =>
+                var showValidationError = new Action<string>(s =>
                 {
                     error.Text = s;
                     Host.ThemeManager.ShowPopup(error, "Login failed", PopupType.Error, true, true).Closed += (oo, ee) =>
@@ -113,28 +113,28 @@ namespace Panacea.Controls
                 // checks to any other sender.
                 if (sender == btnLogin && string.IsNullOrEmpty(userid.Text))
                 {
-                    sc("Please provide an email");
+                    showValidationError("Please provide an email");
                     return;
                 }
                 if (sender == btnLogin && !Regex.IsMatch(userid.Text, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z",
                     RegexOptions.IgnoreCase))
                 {
-                    sc("Please provide a valid email");
+                    showValidationError("Please provide a valid email");
                     return;
                 }
                 if (sender == btnLogin && string.IsNullOrEmpty(pass.Password))
                 {
-                    sc("Please provide a password");
+                    showValidationError("Please provide a password");
                     return;
                 }
                 if (sender != btnLogin && (string.IsNullOrEmpty(txtdob.Text) || !(txtdob.Tag is DateTime)))
                 {
-                    sc("Please provide a date of birth");
+                    showValidationError("Please provide a date of birth");
                     return;
                 }
                 if (sender != btnLogin && string.IsNullOrEmpty(passdob.Password))
                 {
-                    sc("Please provide a password");
+                    showValidationError("Please provide a password");
                     return;
                 }
 

@@ -42,8 +42,7 @@ namespace Panacea.MediaPlayer
             InitializeComponent();
             _action = new Action<MediaPlayerMessage>(msg =>
                 {
-                    string action = msg.Action;
-                    switch (action)
+                    switch (msg.Action)
                     {
                         case "started":
                         case "playing":

@@ -64,11 +64,11 @@ namespace Panacea.Pages
                         Fields = response.Result;
                     }
 
-                    var response2 = await Host.HospitalServer.GetObject<List<LedgerModel>>(@"billing/get_payment_history/");
+                    var history = await Host.HospitalServer.GetObject<List<LedgerModel>>(@"billing/get_payment_history/");
 
-                    if (response2.Success)
+                    if (history.Success)
                     {
-                        var list = response2.Result;
+                        var list = history.Result;
                         // Entries without a package get one named after their services, so the
                         // name column has text; services "TV" and "Phone" give "TV, Phone".
                         foreach (var ledgerModel in list.Where(a => a.PackageItem == null))
@@ -109,21 +109,21 @@ namespace Panacea.Pages
                 {
                     // Tag is bound to the whole row item, so this recovers the ledger entry with
                     // the values typed into that row's controls.
-                    var d = (LedgerModel) ((Button) sender).Tag;
+                    var ledger = (LedgerModel) ((Button) sender).Tag;
 
                     // The amount is formatted with invariant culture, so 5 becomes "5.00" and 0.5
                     // becomes "0.50" with a period on any terminal; the flag is sent as "true" or
                     // "false".
                     var response =
                         await Host.HospitalServer.GetObject<object>(
-                            @"billing/refund_ledger/" + d.Id + "/", new List<KeyValuePair<string, string>>
+                            @"billing/refund_ledger/" + ledger.Id + "/", new List<KeyValuePair<string, string>>
                             {
                                 new KeyValuePair<string, string>("administrator", _admin),
-                                new KeyValuePair<string, string>("refundAmount", d.Amount.ToString("#0.00", CultureInfo.InvariantCulture)),
-                                new KeyValuePair<string, string>("method", d.Method),
-                                new KeyValuePair<string, string>("notes", d.Notes),
-                                new KeyValuePair<string, string>("refundReason", d.Reason),
-                                new KeyValuePair<string, string>("refundUserItemsRemoved", d.RefundUserItemsRemoved.ToString().ToLower()),
+                                new KeyValuePair<string, string>("refundAmount", ledger.Amount.ToString("#0.00", CultureInfo.InvariantCulture)),
+                                new KeyValuePair<string, string>("method", ledger.Method),
+                                new KeyValuePair<string, string>("notes", ledger.Notes),
+                                new KeyValuePair<string, string>("refundReason", ledger.Reason),
+                                new KeyValuePair<string, string>("refundUserItemsRemoved", ledger.RefundUserItemsRemoved.ToString().ToLower()),
                             });
 
                     if(response.Success)

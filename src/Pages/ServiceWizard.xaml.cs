@@ -25,7 +25,7 @@ namespace Panacea.Pages
 		public ServiceWizard()
 		{
 			InitializeComponent();
-			_onWebSocketMessage = dyn => Dispatcher.Invoke(async () =>
+			_onWebSocketMessage = message => Dispatcher.Invoke(async () =>
 			{
 				Host.Back -= Host_Back;
 				try
@@ -40,7 +40,7 @@ namespace Panacea.Pages
 				{
 				}
 				tabs.SelectedIndex = 3;
-				if (dyn.Data == null)
+				if (message.Data == null)
 				{
 					success.Visibility = Visibility.Hidden;
 					cancelled.Visibility = Visibility.Visible;
@@ -64,19 +64,19 @@ namespace Panacea.Pages
 			try
 			{
 				var p = services.GetSelectedPackage();
-				var a = services.GetSelectedServices();
+				var selectedServices = services.GetSelectedServices();
 				Func<Service, Func<Service, bool>> filter = serv => s =>
 																	(s.Plugin == serv.Plugin) &&
 																	((s.ExpirationDate > DateTime.Now) || (s.RestDuration == -1)) &&
 																	((s.Quantity > 0) || (s.Quantity == -1));
-				var gotServices = (p?.Services.Select(s => s.Service).ToList() ?? a);
+				var gotServices = (p?.Services.Select(s => s.Service).ToList() ?? selectedServices);
 				var alreadyOwned = new List<Service>();
 				foreach (var s in gotServices)
 				{
-					var fi = filter(s);
-					if (Host.User.Services.Any(fi))
+					var isOwned = filter(s);
+					if (Host.User.Services.Any(isOwned))
 					{
-						alreadyOwned.AddRange(Host.User.Services.Where(fi));
+						alreadyOwned.AddRange(Host.User.Services.Where(isOwned));
 					}
 				}
 				if (alreadyOwned.Count > 0)
@@ -257,7 +257,7 @@ namespace Panacea.Pages
 			}
 		}
 
-		private void Button2_Click(object sender, RoutedEventArgs e)
+		private void BackToSelection_Click(object sender, RoutedEventArgs e)
 		{
 			tabs.SelectedIndex = 0;
 		}
@@ -313,18 +313,16 @@ namespace Panacea.Pages
 						pop.Confirm += async (oo, ee) =>
 						{
 							Host.ThemeManager.HidePopup(pop);
-							{
-								if (ee)
-									CheckUserService(() =>
-									{
-										tabs.SelectedIndex = 2;
-										OpenWebBrowser();
-									});
-								else
+							if (ee)
+								CheckUserService(() =>
 								{
-									await Host.LogoutUser();
-									services_Checkout(sender, e);
-								}
+									tabs.SelectedIndex = 2;
+									OpenWebBrowser();
+								});
+							else
+							{
+								await Host.LogoutUser();
+								services_Checkout(sender, e);
 							}
 						};
 						Host.ThemeManager.ShowPopup(pop);
