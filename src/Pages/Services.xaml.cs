@@ -10,7 +10,6 @@ using Panacea.Controls.Services;
 using Panacea.ServerResponseModels;
 using PanaceaLib;
 using PanaceaLib.Services;
-using DateTime = System.DateTime;
 
 namespace Panacea.Pages
 {
